@@ -25,16 +25,16 @@ namespace RenteRa
             if (startQrcodeID > 0)
             {
                 printContent = _content.Substring(0, startQrcodeID);
-                qrcode = _content.Substring(startQrcodeID + 15, endQrcodeID - startQrcodeID - 15);
+                qrcode = _content.Substring(startQrcodeID + 8, endQrcodeID - startQrcodeID - 8);
                 if (startBarID > 0)
                 {
-                    barcode = _content.Substring(startBarID + 16, endBarID - startBarID - 16);
-                    endPrint = _content.Substring(endBarID + 16);
+                    barcode = _content.Substring(startBarID + 9, endBarID - startBarID - 9);
+                    endPrint = _content.Substring(endBarID + 9);
                 }
                 else
                 {
                     barcode = null;
-                    endPrint = _content.Substring(endQrcodeID + 15);
+                    endPrint = _content.Substring(endQrcodeID + 8);
                 }
             }
             else
@@ -43,8 +43,8 @@ namespace RenteRa
                 if (startBarID > 0)
                 {
                     printContent = _content.Substring(0, startBarID);
-                    barcode = _content.Substring(startBarID + 16, endBarID - startBarID - 16);
-                    endPrint = _content.Substring(endBarID + 16);
+                    barcode = _content.Substring(startBarID + 9, endBarID - startBarID - 9);
+                    endPrint = _content.Substring(endBarID + 9);
                 }
                 else
                 {

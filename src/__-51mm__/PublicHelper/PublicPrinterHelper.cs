@@ -1,5 +1,4 @@
 using CommonHelper;
-using Gma.QrCodeNet.Encoding;
 using System.Management;
 
 namespace RenteRa

@@ -31,7 +31,7 @@ namespace RenteRa
 
         public bool Print(string data, Encoding _Encode)
         {
-            byte[] bytes = CommonHelper.PrinterContent.GetByte(data, _Encode);
+            byte[] bytes = PrinterContent.GetByte(data, _Encode);
             return this.Print(bytes);
         }
         public bool Print(byte[] data)
