@@ -32,7 +32,21 @@ namespace RenteRa.Tests
         {
             NetPrinterHelper printer = new NetPrinterHelper();
             Assert.False(printer.Open());
+            Assert.False(printer.Print(new byte[] { 0x1B, 0x40 }));
             Assert.Throws<Exception>(() => printer.Model = "127.0.0.1");
+        }
+
+        [Fact]
+        public void Open_ConnectsOnceThePrinterIsReachable()
+        {
+            int port = TestNetPrinter.FreePort();
+            NetPrinterHelper printer = new NetPrinterHelper();
+            printer.Model = new M_NetPrinter { IP = "127.0.0.1", RemotePort = port };
+            Assert.Throws<SocketException>(() => printer.Open());
+            using (new TestNetPrinter(port))
+            {
+                Assert.True(printer.Open());
+            }
         }
     }
 
@@ -44,10 +58,7 @@ namespace RenteRa.Tests
         {
             using (TestNetPrinter printer = new TestNetPrinter())
             {
-                TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-                free.Start();
-                int listenPort = ((IPEndPoint)free.LocalEndpoint).Port;
-                free.Stop();
+                int listenPort = TestNetPrinter.FreePort();
                 GlobalStatic.PrinterIP = "127.0.0.1";
                 GlobalStatic.PrinterPort = printer.Port;
                 GlobalStatic.TransBaurateOrPort = listenPort;
@@ -65,6 +76,13 @@ namespace RenteRa.Tests
                 Assert.True(transfer.WriteByte("world", Encoding.UTF8));
                 Assert.Equal("helloworld", Encoding.ASCII.GetString(printer.Receive(10)));
                 transfer.Stop();
+                Assert.True(transfer.Start());
+                using (TcpClient client = new TcpClient("127.0.0.1", listenPort))
+                {
+                    client.GetStream().Write(Encoding.ASCII.GetBytes("again"));
+                    Assert.Equal("helloworldagain", Encoding.ASCII.GetString(printer.Receive(15)));
+                }
+                transfer.Stop();
             }
         }
 
@@ -81,11 +99,12 @@ namespace RenteRa.Tests
     /// </summary>
     internal sealed class TestNetPrinter : IDisposable
     {
-        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly TcpListener listener;
         private readonly List<byte> received = new List<byte>();
 
-        public TestNetPrinter()
+        public TestNetPrinter(int port = 0)
         {
+            listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Run(() =>
             {
@@ -115,6 +134,18 @@ namespace RenteRa.Tests
             {
                 return received.ToArray();
             }
+        }
+
+        /// <summary>
+        /// A port on 127.0.0.1 that nothing listens on.
+        /// </summary>
+        public static int FreePort()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return port;
         }
 
         private static void Run(ThreadStart work)

@@ -14,10 +14,18 @@ namespace RenteRa.Tests
             Assert.Equal(Encoding.UTF8.GetBytes("Hi\nthere"), PrinterContent.GetByte("Hi\\nthere", Encoding.UTF8));
         }
 
+        [Fact]
+        public void GetByte_EncodesTheTextInTheRequestedEncoding()
+        {
+            Assert.Equal(new byte[] { 0xE9 }, PrinterContent.GetByte("é", Encoding.Latin1));
+        }
+
         [Theory]
         [InlineData("Hi<qrcode>https://example.com/x<qrcode>Bye", "Hi[QR_CODE 200x200 https://example.com/x]Bye")]
         [InlineData("Hi<barcode>12345678<barcode>Bye", "Hi[CODE_128 320x80 12345678]Bye")]
         [InlineData("Hi<qrcode>Q<qrcode><barcode>12345678<barcode>Bye", "Hi[QR_CODE 200x200 Q][CODE_128 320x80 12345678]Bye")]
+        [InlineData("<qrcode>Q<qrcode>Bye", "[QR_CODE 200x200 Q]Bye")]
+        [InlineData("<barcode>12345678<barcode>Bye", "[CODE_128 320x80 12345678]Bye")]
         public void GetByte_PrintsCodesBetweenMarkersAsRasterImages(string content, string expected)
         {
             Assert.Equal(expected, Describe(PrinterContent.GetByte(content, Encoding.UTF8)));

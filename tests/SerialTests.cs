@@ -77,7 +77,12 @@ namespace RenteRa.Tests
                 Assert.Equal("own\n", SerialCable.Read(printerEnd, 4));
 
                 forward = true;
-                transfer.Stop();
+                Assert.True(transfer.Stop());
+                Assert.True(transfer.Start());
+                sender.Write("again");
+                Assert.Equal("again", SerialCable.Read(printerEnd, 5));
+
+                Assert.True(transfer.Stop());
                 sender.Write("late");
                 Assert.Equal("", SerialCable.Read(printerEnd, 1, 2500));
             }

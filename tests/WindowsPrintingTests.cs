@@ -35,9 +35,9 @@ namespace RenteRa.Tests
         [Fact]
         public void LPTPrinterHelper_PrintsToAnAttachedPort()
         {
-            File.WriteAllText("$LPT1", "");
+            File.WriteAllText("LPT1", "");
             Assert.True(new LPTPrinterHelper { Model = "LPT1" }.Print("Hi\\n", Encoding.UTF8));
-            Assert.Equal("Hi\n", File.ReadAllText("$LPT1"));
+            Assert.Equal("Hi\n", File.ReadAllText("LPT1"));
         }
 
         [Fact]

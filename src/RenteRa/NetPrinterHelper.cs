@@ -28,8 +28,9 @@ namespace RenteRa
             {
                 if (_printer != null)
                 {
-                    _socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                    _socket.Connect(IPAddress.Parse(_printer.IP), _printer.RemotePort);
+                    Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                    socket.Connect(IPAddress.Parse(_printer.IP), _printer.RemotePort);
+                    _socket = socket;
                 }
             }
             return _socket;
@@ -60,9 +61,9 @@ namespace RenteRa
                     }
                     _socket = null;
                     _socket = GetSocket();
-                    PrintNew(data);
+                    success = PrintNew(data);
                 }
-                return true;
+                return success;
             }
             catch (Exception e)
             {

@@ -10,7 +10,7 @@ namespace RenteRa
     {
         public static byte[] GetByte(string _content, Encoding _Encode)//打印的文字内容
         {
-            _content = _Encode.GetString(Encoding.Default.GetBytes(_content));
+            _content = _Encode.GetString(_Encode.GetBytes(_content));
 
             int startQrcodeID = _content.IndexOf("<qrcode>");
             int endQrcodeID = _content.LastIndexOf("<qrcode>");
@@ -22,7 +22,7 @@ namespace RenteRa
             string endPrint = string.Empty;
             List<byte> bytePrintResult = new List<byte>();
 
-            if (startQrcodeID > 0)
+            if (startQrcodeID >= 0)
             {
                 printContent = _content.Substring(0, startQrcodeID);
                 qrcode = _content.Substring(startQrcodeID + 8, endQrcodeID - startQrcodeID - 8);
@@ -40,7 +40,7 @@ namespace RenteRa
             else
             {
                 qrcode = null;
-                if (startBarID > 0)
+                if (startBarID >= 0)
                 {
                     printContent = _content.Substring(0, startBarID);
                     barcode = _content.Substring(startBarID + 9, endBarID - startBarID - 9);

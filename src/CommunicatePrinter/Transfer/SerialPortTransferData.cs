@@ -133,6 +133,7 @@ namespace RenteRa
                 this.printerPort.BaudRate = printerBaudRate;
                 this.printerPort.PortName = str2;
                 this.printerPort.Open();
+                this.cancellationTokenSource = new CancellationTokenSource();
                 this.listenTask = new Task(new Action(this.RunListen), this.cancellationTokenSource.Token);
                 this.listenTask.Start();
                 return true;
@@ -282,13 +283,14 @@ namespace RenteRa
                     for (int index = 0; index <= 5; ++index)
                     {
                         if (this.listenTask == null
+                            || this.listenTask.Status == TaskStatus.RanToCompletion
                             || this.listenTask.Status == TaskStatus.Canceled
                             || this.listenTask.Status == TaskStatus.Faulted)
                         {
                             result = true;
                             break;
                         }
-                        Thread.Sleep(10);
+                        Thread.Sleep(this.timeoutMilliseconds / 2);
                     }
                 }
                 this.listenTask = (Task) null;

@@ -59,6 +59,7 @@ namespace RenteRa
                 if (this.TargetIP.CheckIPValidate())
                 {
                     CloseSocket();
+                    isStop = false;
                     m_underlyingSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     ipEndPoint = new IPEndPoint(IPAddress.Any, this.ListenPort);
                     m_underlyingSocket.Bind(ipEndPoint);

@@ -20,7 +20,7 @@ namespace RenteRa
             int fp = -1;
             do
             {
-                fp = LPTWinAPI.CreateFile("$" + this.printerName, 0x40000000u, 0u, IntPtr.Zero, 3u, 0u, IntPtr.Zero);
+                fp = LPTWinAPI.CreateFile(this.printerName, 0x40000000u, 0u, IntPtr.Zero, 3u, 0u, IntPtr.Zero);
             }
             while (false);
             if (fp == -1)
