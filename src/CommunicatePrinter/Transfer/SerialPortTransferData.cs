@@ -17,33 +17,7 @@ namespace RenteRa
         /// <summary>
         /// 收到的数据
         /// </summary>
-        public event SerialPortTransferData.ReceiveByteHandle ReceiveByteEvent
-        {
-            add
-            {
-                SerialPortTransferData.ReceiveByteHandle current = this.receiveByteHandle;
-                SerialPortTransferData.ReceiveByteHandle original;
-                do
-                {
-                    original = current;
-                    SerialPortTransferData.ReceiveByteHandle combined = (SerialPortTransferData.ReceiveByteHandle) Delegate.Combine(original, value);
-                    current = Interlocked.CompareExchange<SerialPortTransferData.ReceiveByteHandle>(ref this.receiveByteHandle, combined, original);
-                }
-                while (current != original);
-            }
-            remove
-            {
-                SerialPortTransferData.ReceiveByteHandle current = this.receiveByteHandle;
-                SerialPortTransferData.ReceiveByteHandle original;
-                do
-                {
-                    original = current;
-                    SerialPortTransferData.ReceiveByteHandle removed = (SerialPortTransferData.ReceiveByteHandle) Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange<SerialPortTransferData.ReceiveByteHandle>(ref this.receiveByteHandle, removed, original);
-                }
-                while (current != original);
-            }
-        }
+        public event ReceiveByteHandle ReceiveByteEvent;
 
         private bool isEnabled;
 
@@ -66,7 +40,6 @@ namespace RenteRa
 
         private CancellationTokenSource cancellationTokenSource;
 
-        private SerialPortTransferData.ReceiveByteHandle receiveByteHandle;
         private static object writeLock = new object();
 
         /// <summary>
@@ -92,14 +65,14 @@ namespace RenteRa
             {
                 try
                 {
-                    byte[] numArray = new byte[count];
-                    int read = port.Read(numArray, 0, numArray.Length);
+                    byte[] buffer = new byte[count];
+                    int read = port.Read(buffer, 0, buffer.Length);
                     total += read;
                     if (read > 0)
                     {
                         byte[] chunk = new byte[read];
-                        Array.Copy((Array) numArray, (Array) chunk, read);
-                        data.AddRange((IEnumerable<byte>) chunk);
+                        Array.Copy(buffer, chunk, read);
+                        data.AddRange(chunk);
                     }
                 }
                 catch
@@ -117,30 +90,30 @@ namespace RenteRa
         {
             try
             {
-                string str1 = GlobalStatic.TransPrinterIPOrCom;
-                string str2 = GlobalStatic.LPTNumber;
+                string transPortName = GlobalStatic.TransPrinterIPOrCom;
+                string printerPortName = GlobalStatic.LPTNumber;
                 int transBaudRate = GlobalStatic.TransBaurateOrPort;
                 int printerBaudRate = GlobalStatic.PrinterPort;
-                if (string.IsNullOrWhiteSpace(str1))
+                if (string.IsNullOrWhiteSpace(transPortName))
                     return false;
-                if (string.IsNullOrWhiteSpace(str2))
+                if (string.IsNullOrWhiteSpace(printerPortName))
                     return false;
                 this.transferPort = new SerialPort();
                 this.transferPort.BaudRate = transBaudRate;
-                this.transferPort.PortName = str1;
+                this.transferPort.PortName = transPortName;
                 this.transferPort.Open();
                 this.printerPort = new SerialPort();
                 this.printerPort.BaudRate = printerBaudRate;
-                this.printerPort.PortName = str2;
+                this.printerPort.PortName = printerPortName;
                 this.printerPort.Open();
                 this.cancellationTokenSource = new CancellationTokenSource();
-                this.listenTask = new Task(new Action(this.RunListen), this.cancellationTokenSource.Token);
+                this.listenTask = new Task(this.RunListen, this.cancellationTokenSource.Token);
                 this.listenTask.Start();
                 return true;
             }
             catch (Exception ex)
             {
-                LoggerManagerHelp.AddFatal("do_licejg", ex);
+                LoggerManagerHelp.AddFatal("串口转发启动异常", ex);
                 return false;
             }
         }
@@ -170,7 +143,7 @@ namespace RenteRa
             }
             catch (Exception ex)
             {
-                LoggerManagerHelp.AddFatal("do_ensureopen", ex);
+                LoggerManagerHelp.AddFatal("打开串口异常", ex);
                 return false;
             }
         }
@@ -202,10 +175,10 @@ namespace RenteRa
                     bool isCloseStream = false;
                     if (bs.Length > 0)
                     {
-                        if (this.receiveByteHandle == null)
+                        if (this.ReceiveByteEvent == null)
                             isCloseStream = true;
                         else
-                            this.receiveByteHandle(bs, target, out isCloseStream);
+                            this.ReceiveByteEvent(bs, target, out isCloseStream);
                         if (isCloseStream)
                             this.WriteData(target, bs);
                     }
@@ -222,17 +195,9 @@ namespace RenteRa
         /// </summary>
         private bool WriteData(SerialPort port, byte[] data)
         {
-            bool lockTaken = false;
-            object obj = null;
-            try
+            lock (SerialPortTransferData.writeLock)
             {
-                Monitor.Enter(obj = SerialPortTransferData.writeLock, ref lockTaken);
                 port.Write(data, 0, data.Length);
-            }
-            finally
-            {
-                if (lockTaken)
-                    Monitor.Exit(obj);
             }
             return true;
         }
@@ -251,7 +216,7 @@ namespace RenteRa
             }
             catch (Exception ex)
             {
-                LoggerManagerHelp.AddFatal("do_jduexh", ex);
+                LoggerManagerHelp.AddFatal("串口写入数据异常", ex);
                 return false;
             }
         }
@@ -293,11 +258,11 @@ namespace RenteRa
                         Thread.Sleep(this.timeoutMilliseconds / 2);
                     }
                 }
-                this.listenTask = (Task) null;
+                this.listenTask = null;
             }
             catch (Exception ex)
             {
-                LoggerManagerHelp.AddFatal("do_jzoxer", ex);
+                LoggerManagerHelp.AddFatal("停止串口监听异常", ex);
             }
             try
             {
