@@ -12,26 +12,16 @@ namespace RenteRa
         public bool Print(string data, Encoding _Encode)
         {
             byte[] byteArray = PrinterContent.GetByte(data, _Encode);
-            return this.Print(byteArray); ;
+            return this.Print(byteArray);
         }
         public bool Print(byte[] data)
         {
             //文件流写入     
-            int fp = -1;
-            do
-            {
-                fp = LPTWinAPI.CreateFile(this.printerName, 0x40000000u, 0u, IntPtr.Zero, 3u, 0u, IntPtr.Zero);
-            }
-            while (false);
-            if (fp == -1)
+            int fp = LPTWinAPI.CreateFile(this.printerName, 0x40000000u, 0u, IntPtr.Zero, 3u, 0u, IntPtr.Zero);
+            if (fp == LPTPrinter.Const_InvalidHandle)
                 return false;
             uint iBytesWritten = 0;
-            do
-            {
-                iBytesWritten = 0;
-                LPTWinAPI.WriteFile(fp, data, data.Length, ref iBytesWritten, IntPtr.Zero);
-            }
-            while (false);
+            LPTWinAPI.WriteFile(fp, data, data.Length, ref iBytesWritten, IntPtr.Zero);
             LPTWinAPI.CloseHandle(fp);
             if (data.Length != iBytesWritten)
                 return false;
@@ -40,11 +30,11 @@ namespace RenteRa
 
         public List<string> GetPrinterList()
         {
-            List<string> aa = new List<string>();
-            aa.Add(PrinterParams.JZJ_LPT250K);
-            aa.Add(PrinterParams.JZJ_LPT100K);
-            aa.Add(PrinterParams.Epson_TM_U);
-            return aa;
+            List<string> names = new List<string>();
+            names.Add(PrinterParams.JZJ_LPT250K);
+            names.Add(PrinterParams.JZJ_LPT100K);
+            names.Add(PrinterParams.Epson_TM_U);
+            return names;
         }
 
         public bool Open()
