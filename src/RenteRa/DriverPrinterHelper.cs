@@ -13,7 +13,7 @@ namespace RenteRa
     {
         private string PrinterName = "";
 
-        private object PSM = "";
+        private object model = "";
 
         /// <summary>
         /// 打印类容通过驱动打印
@@ -162,14 +162,14 @@ namespace RenteRa
         {
             get
             {
-                return PSM;
+                return model;
             }
             set
             {
                 if (value is string)
                 {
                     this.PrinterName = (string)value;
-                    this.PSM = value;
+                    this.model = value;
                     return;
                 }
 

@@ -45,12 +45,11 @@ namespace RenteRa
                 }
                 if (this._Serial.IsOpen == false)
                 {
-                    string mypos = this._Serial.PortName;
+                    string portName = this._Serial.PortName;
                     int baud = this._Serial.BaudRate;
                     this._Serial.Close();
-                    _Serial = null;
                     _Serial = new SerialPort();
-                    _Serial.PortName = mypos;
+                    _Serial.PortName = portName;
                     _Serial.BaudRate = baud;
                     _Serial.Open();
                 }

@@ -64,7 +64,7 @@ namespace RenteRa
                     ipEndPoint = new IPEndPoint(IPAddress.Any, this.ListenPort);
                     m_underlyingSocket.Bind(ipEndPoint);
                     m_underlyingSocket.Listen(2000);
-                    new Thread(ListenerCLient).Start();
+                    new Thread(ConnectPrinter).Start();
                     new Thread(WaitForTcpClient).Start();
 
                     result = true;
@@ -362,7 +362,7 @@ namespace RenteRa
             return true;
         }
 
-        private void ListenerCLient()
+        private void ConnectPrinter()
         {
             CloseStream();
             ReConn();
